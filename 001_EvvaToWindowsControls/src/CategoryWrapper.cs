@@ -8,7 +8,7 @@ namespace EvvaTo.Windows.Controls
 	/// Holds one category's items and enabled and empty state. Each setter raises PropertyChanged
 	/// only when the value actually changes.
 	/// </summary>
-	internal class CategoryWrapper : IVisitableCategoryWrapper
+	internal class CategoryWrapper : IVisitableCategoryWrapper, INotifyPropertyChanged
 	{
 		private readonly object sourceCategoryObject;
 		private IEnumerable categoryItems;

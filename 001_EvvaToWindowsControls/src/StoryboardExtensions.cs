@@ -15,14 +15,14 @@ namespace EvvaTo.Windows.Controls
             DependencyProperty property,
             Duration duration,
             double? from = null,
-            double? to = null,
+            double? toValue = null,
             IEasingFunction easingFunction = null)
         {
             var animation = new DoubleAnimation
             {
                 Duration = duration,
                 From = from,
-                To = to,
+                To = toValue,
                 EasingFunction = easingFunction
             };
 
