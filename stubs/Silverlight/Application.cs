@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's Application (System.Windows): Startup with the plug-in's InitParams,
 // Exit, UnhandledException, Resources, RootVisual and Current. The host program starts it.
 using System.Collections.Generic;
+using System.Windows.Markup;
 
 namespace System.Windows
 {
@@ -64,6 +65,11 @@ namespace System.Windows
                 LayoutManager.Roots.Insert(0, value);
                 value.InvalidateMeasure();
             }
+        }
+
+        public static void LoadComponent(object component, Uri resourceLocator)
+        {
+            XamlLoader.LoadComponent(component, resourceLocator);
         }
 
         /// <summary>Raises Startup with the plug-in's initParams; the host calls it.</summary>

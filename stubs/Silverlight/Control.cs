@@ -217,6 +217,21 @@ namespace System.Windows.Controls
         }
     }
 
+    [ContentProperty("Content")]
+    public class UserControl : Control
+    {
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(OnContentChanged));
+
+        public UIElement Content { get { return (UIElement)GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
+
+        static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (UserControl)d;
+            if (e.OldValue != null) control.RemoveVisualChild((UIElement)e.OldValue);
+            if (e.NewValue != null) control.AddVisualChild((UIElement)e.NewValue);
+        }
+    }
+
     /// <summary>Shows content: an element as itself, data through ContentTemplate, anything else as text.</summary>
     public class ContentPresenter : FrameworkElement
     {

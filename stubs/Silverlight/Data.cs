@@ -383,7 +383,7 @@ namespace System.Windows.Data
             var element = target as FrameworkElement;
             if (binding.ElementName != null) return element == null ? null : element.FindName(binding.ElementName);
             if (binding.RelativeSource != null)
-                return binding.RelativeSource.Mode == RelativeSourceMode.Self ? target : element == null ? null : element.TemplatedParent;
+                return binding.RelativeSource.Mode == RelativeSourceMode.Self ? target : target.TemplatedParent;
             if (element == null) return null;
             if (property != FrameworkElement.DataContextProperty) return element.DataContext;
             var parent = element.VisualParent as FrameworkElement;

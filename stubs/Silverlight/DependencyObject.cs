@@ -122,6 +122,23 @@ namespace System.Windows
             get { return null; }
         }
 
+        DependencyObject templatedParent;
+
+        /// <summary>The control whose template created this object, if any.</summary>
+        internal DependencyObject TemplatedParent
+        {
+            get { return templatedParent; }
+            set
+            {
+                templatedParent = value;
+                OnTemplatedParentSet();
+            }
+        }
+
+        internal virtual void OnTemplatedParentSet()
+        {
+        }
+
         public bool CheckAccess()
         {
             return Dispatcher.CheckAccess();

@@ -81,23 +81,6 @@ namespace System.Windows
 
         internal bool IsLoaded { get; set; }
 
-        DependencyObject templatedParent;
-
-        /// <summary>The control whose template created this element, if any.</summary>
-        internal DependencyObject TemplatedParent
-        {
-            get { return templatedParent; }
-            set
-            {
-                templatedParent = value;
-                OnTemplatedParentSet();
-            }
-        }
-
-        internal virtual void OnTemplatedParentSet()
-        {
-        }
-
         public virtual void OnApplyTemplate()
         {
         }

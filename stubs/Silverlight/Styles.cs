@@ -118,16 +118,13 @@ namespace System.Windows
     /// <summary>The default styles, keyed by type, that each assembly's Themes/generic.xaml gives.</summary>
     internal static class Themes
     {
-        /// <summary>Reads an assembly's theme dictionary; set by the XAML reader.</summary>
-        internal static Func<Reflection.Assembly, ResourceDictionary> Loader;
-
         static readonly Dictionary<Reflection.Assembly, ResourceDictionary> loaded = new Dictionary<Reflection.Assembly, ResourceDictionary>();
 
         internal static Style Find(Type key)
         {
             ResourceDictionary theme;
             if (!loaded.TryGetValue(key.Assembly, out theme))
-                loaded[key.Assembly] = theme = Loader == null ? null : Loader(key.Assembly);
+                loaded[key.Assembly] = theme = XamlLoader.LoadTheme(key.Assembly);
             return theme != null && theme.Contains(key) ? theme[key] as Style : null;
         }
     }

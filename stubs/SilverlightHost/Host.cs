@@ -1,0 +1,255 @@
+// Stand-in for the browser plug-in that hosts a Silverlight app: starts the app's Application
+// class with the plug-in's initParams, runs the UI thread, shows the screen as indented text and
+// takes commands (click, type, select, check, drag, key, wheel, file, quit). Tests use the same API.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+
+namespace SilverlightHost
+{
+    public class Host
+    {
+        readonly Dispatcher dispatcher = Deployment.Current.Dispatcher;
+
+        public Host(Application application)
+        {
+            Application = application;
+            dispatcher.AttachToCurrentThread();
+            LayoutManager.Roots.Clear();
+        }
+
+        public Application Application { get; private set; }
+
+        /// <summary>The plug-in's initParams string: key=value,key=value.</summary>
+        public static IDictionary<string, string> ParseInitParams(string text)
+        {
+            return (text ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => p.Split(new[] { '=' }, 2))
+                .ToDictionary(p => p[0].Trim(), p => p.Length > 1 ? p[1].Trim() : string.Empty);
+        }
+
+        public void Start(string initParams)
+        {
+            dispatcher.BeginInvoke(() => Application.Start(ParseInitParams(initParams)));
+            Pump();
+        }
+
+        /// <summary>Runs queued work until the dispatcher has been quiet for the given time.</summary>
+        public void Pump(int quietMilliseconds = 200)
+        {
+            var quietSince = DateTime.UtcNow;
+            while ((DateTime.UtcNow - quietSince).TotalMilliseconds < quietMilliseconds)
+            {
+                if (dispatcher.ProcessQueue()) quietSince = DateTime.UtcNow;
+                else dispatcher.WaitForWork(20);
+            }
+        }
+
+        /// <summary>Pumps until the condition holds or the time runs out; true if it held.</summary>
+        public bool PumpUntil(Func<bool> condition, int timeoutMilliseconds = 10000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end) return false;
+                if (!dispatcher.ProcessQueue()) dispatcher.WaitForWork(20);
+            }
+            return true;
+        }
+
+        #region Commands
+
+        /// <summary>Carries out one command line, pumps, and gives what it has to say (empty when it worked).</summary>
+        public string Run(string line)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 2);
+            var rest = parts.Length > 1 ? parts[1] : string.Empty;
+            string result;
+            try
+            {
+                result = Execute(parts[0], rest);
+            }
+            catch (Exception e)
+            {
+                if (!Application.ReportUnhandled(e)) throw;
+                result = string.Empty;
+            }
+            Pump();
+            return result;
+        }
+
+        string Execute(string verb, string rest)
+        {
+            string target = rest, argument = null;
+            if (verb == "type" || verb == "select" || verb == "key" || verb == "wheel" || verb == "drag")
+            {
+                var split = SplitTarget(rest);
+                target = split[0];
+                argument = split[1];
+            }
+            switch (verb)
+            {
+                case "quit":
+                    Application.Stop();
+                    return string.Empty;
+                case "click":
+                case "check":
+                    return Click(Find(target));
+                case "type":
+                    var box = Find(target) as TextBox ?? throw new InvalidOperationException(target + " is no text box");
+                    box.Focus();
+                    box.Text = argument;
+                    return string.Empty;
+                case "select":
+                    var list = Find(target) as ItemsControl ?? throw new InvalidOperationException(target + " is no list");
+                    var container = list.Containers.OfType<UIElement>().FirstOrDefault(c => Shown(c).Contains(argument)) ?? throw new InvalidOperationException("No item " + argument);
+                    return Click(container);
+                case "key":
+                    var element = Find(target);
+                    var control = element as Control;
+                    if (control != null) control.Focus();
+                    var key = (Key)Enum.Parse(typeof(Key), argument, true);
+                    var focused = (UIElement)FocusManager.GetFocusedElement() ?? element;
+                    focused.RaiseRoutedEvent(UIElement.KeyDownEvent, new KeyEventArgs(key));
+                    focused.RaiseRoutedEvent(UIElement.KeyUpEvent, new KeyEventArgs(key));
+                    return string.Empty;
+                case "wheel":
+                    var wheeled = Find(target);
+                    wheeled.RaiseRoutedEvent(UIElement.MouseWheelEvent, new MouseWheelEventArgs(Center(wheeled), int.Parse(argument)));
+                    return string.Empty;
+                default:
+                    return "Unknown command " + verb;
+            }
+        }
+
+        /// <summary>"name rest" or "'shown text' rest".</summary>
+        static string[] SplitTarget(string text)
+        {
+            if (text.StartsWith("'"))
+            {
+                int close = text.IndexOf('\'', 1);
+                return new[] { text.Substring(1, close - 1), text.Substring(close + 1).Trim() };
+            }
+            var parts = text.Split(new[] { ' ' }, 2);
+            return new[] { parts[0], parts.Length > 1 ? parts[1] : string.Empty };
+        }
+
+        public string Click(UIElement element)
+        {
+            if (!element.SelfAndAncestors().OfType<Control>().All(c => c.IsEffectivelyEnabled))
+                return "disabled";
+            var point = Center(element);
+            element.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(point) { ClickCount = 1 });
+            var up = UIElement.MouseCaptured ?? element;
+            up.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(point) { ClickCount = 1 });
+            return string.Empty;
+        }
+
+        static Point Center(UIElement element)
+        {
+            return element.TransformToVisual(null).Transform(new Point(element.RenderSize.Width / 2, element.RenderSize.Height / 2));
+        }
+
+        /// <summary>The visible element with that x:Name, else the one whose shown text it is.</summary>
+        public UIElement Find(string target)
+        {
+            var visible = Visible(Top()).ToList();
+            return visible.OfType<FrameworkElement>().FirstOrDefault(e => e.Name == target)
+                ?? visible.FirstOrDefault(e => OwnText(e) == target)
+                ?? throw new InvalidOperationException("Nothing on the screen is named or shows '" + target + "'");
+        }
+
+        UIElement Top()
+        {
+            return ScreenRoots().Last();
+        }
+
+        IEnumerable<UIElement> ScreenRoots()
+        {
+            return LayoutManager.Roots;
+        }
+
+        static IEnumerable<UIElement> Visible(UIElement element)
+        {
+            if (element.Visibility == Visibility.Collapsed) yield break;
+            yield return element;
+            foreach (var child in element.VisualChildren)
+                foreach (var e in Visible(child)) yield return e;
+        }
+
+        static string OwnText(UIElement element)
+        {
+            var text = element as TextBlock;
+            if (text != null) return text.Text;
+            var box = element as TextBox;
+            return box != null ? box.Text : null;
+        }
+
+        static string Shown(UIElement element)
+        {
+            return string.Join(" ", Visible(element).Select(OwnText).Where(t => !string.IsNullOrEmpty(t)));
+        }
+
+        #endregion
+
+        #region Screen
+
+        /// <summary>The visible element tree as indented text, with the host's own messages at the end.</summary>
+        public string Screen()
+        {
+            var text = new StringBuilder();
+            foreach (var root in ScreenRoots()) Print(root, 0, text);
+            foreach (var line in Log) text.AppendLine(line);
+            return text.ToString();
+        }
+
+        /// <summary>What the host shows beside the app: message boxes and the browser log.</summary>
+        public static readonly List<string> Log = new List<string>();
+
+        static void Print(UIElement element, int depth, StringBuilder text)
+        {
+            if (element.Visibility == Visibility.Collapsed) return;
+            var line = Describe(element);
+            if (line != null)
+            {
+                text.Append(' ', depth * 2).AppendLine(line);
+                depth++;
+            }
+            foreach (var child in element.VisualChildren) Print(child, depth, text);
+        }
+
+        static string Describe(UIElement element)
+        {
+            var fe = element as FrameworkElement;
+            var name = fe != null && !string.IsNullOrEmpty(fe.Name) ? " #" + fe.Name : string.Empty;
+            var text = element as TextBlock;
+            if (text != null) return string.IsNullOrEmpty(text.Text) ? null : "\"" + text.Text + "\"" + name;
+            bool plain = element is Panel || element is Border || element is ContentPresenter || element is ItemsPresenter || element is UserControl;
+            if (plain && name.Length == 0) return null;
+            var line = new StringBuilder(element.GetType().Name + name);
+            var box = element as TextBox;
+            if (box != null) line.Append(" [" + box.Text + "]");
+            var image = element as Image;
+            if (image != null) line.Append(" " + (image.Source as BitmapImage));
+            var toggle = element as ToggleButton;
+            if (toggle != null && toggle.IsChecked == true) line.Append(" (checked)");
+            var item = element as ListBoxItem;
+            if (item != null && item.IsSelected) line.Append(" (selected)");
+            var control = element as Control;
+            if (control != null && !control.IsEffectivelyEnabled) line.Append(" (disabled)");
+            foreach (var error in Validation.GetErrors(element)) line.Append(" !" + error.ErrorContent);
+            return line.ToString();
+        }
+
+        #endregion
+    }
+}
