@@ -199,16 +199,21 @@ namespace System.Windows.Controls
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            var columnLengths = columns.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : columns.Select(c => c.Width).ToArray();
-            var rowLengths = rows.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : rows.Select(r => r.Height).ToArray();
             foreach (var child in Children) child.Measure(availableSize);
-            widths = Sizes(columnLengths, availableSize.Width, ColumnProperty, ColumnSpanProperty, c => c.DesiredSize.Width);
-            heights = Sizes(rowLengths, availableSize.Height, RowProperty, RowSpanProperty, c => c.DesiredSize.Height);
+            ComputeSizes(availableSize);
             foreach (var child in Children)
                 child.Measure(CellRect(child).Size());
             for (int i = 0; i < columns.Count; i++) columns[i].ActualWidth = widths[i];
             for (int i = 0; i < rows.Count; i++) rows[i].ActualHeight = heights[i];
             return new Size(widths.Sum(), heights.Sum());
+        }
+
+        void ComputeSizes(Size size)
+        {
+            var columnLengths = columns.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : columns.Select(c => c.Width).ToArray();
+            var rowLengths = rows.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : rows.Select(r => r.Height).ToArray();
+            widths = Sizes(columnLengths, size.Width, ColumnProperty, ColumnSpanProperty, c => c.DesiredSize.Width);
+            heights = Sizes(rowLengths, size.Height, RowProperty, RowSpanProperty, c => c.DesiredSize.Height);
         }
 
         /// <summary>Pixel sizes stay, auto sizes take their largest single-cell child, stars share what is left.</summary>
@@ -242,10 +247,7 @@ namespace System.Windows.Controls
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            var columnLengths = columns.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : columns.Select(c => c.Width).ToArray();
-            var rowLengths = rows.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : rows.Select(r => r.Height).ToArray();
-            widths = Sizes(columnLengths, finalSize.Width, ColumnProperty, ColumnSpanProperty, c => c.DesiredSize.Width);
-            heights = Sizes(rowLengths, finalSize.Height, RowProperty, RowSpanProperty, c => c.DesiredSize.Height);
+            ComputeSizes(finalSize);
             foreach (var child in Children) child.Arrange(CellRect(child));
             return finalSize;
         }
