@@ -90,11 +90,6 @@ namespace System.Windows
             return null;
         }
 
-        public PropertyMetadata GetMetadata(Type forType)
-        {
-            return Metadata;
-        }
-
         public override string ToString()
         {
             return OwnerType.Name + "." + Name;
@@ -166,14 +161,6 @@ namespace System.Windows
             return dp.DefaultValue;
         }
 
-        public object ReadLocalValue(DependencyProperty dp)
-        {
-            BindingExpressionBase binding;
-            if (bindings.TryGetValue(dp, out binding)) return binding;
-            object value;
-            return localValues.TryGetValue(dp, out value) ? value : DependencyProperty.UnsetValue;
-        }
-
         internal bool HasLocalValue(DependencyProperty dp)
         {
             return localValues.ContainsKey(dp);
@@ -220,11 +207,6 @@ namespace System.Windows
         {
             BindingExpressionBase binding;
             return bindings.TryGetValue(dp, out binding) ? binding : null;
-        }
-
-        internal IEnumerable<BindingExpressionBase> Bindings
-        {
-            get { return bindings.Values.ToList(); }
         }
 
         internal void SetBindingExpression(DependencyProperty dp, BindingExpressionBase binding)

@@ -116,16 +116,6 @@ namespace System.Windows
             return GetBindingExpressionBase(dp) as BindingExpression;
         }
 
-        /// <summary>A resource by key from this element up to the application.</summary>
-        internal object FindResource(object key)
-        {
-            foreach (var element in SelfAndAncestors().OfType<FrameworkElement>())
-                if (element.resources != null && element.resources.Contains(key)) return element.resources[key];
-            var app = Application.Current;
-            if (app != null && app.Resources.Contains(key)) return app.Resources[key];
-            return null;
-        }
-
         protected virtual Size MeasureOverride(Size availableSize)
         {
             Size desired = new Size();

@@ -115,11 +115,6 @@ namespace System.Windows.Controls
         public int SelectionStart { get; set; }
         public int SelectionLength { get; set; }
 
-        public string SelectedText
-        {
-            get { return Text.Substring(Math.Min(SelectionStart, Text.Length), Math.Min(SelectionLength, Math.Max(0, Text.Length - SelectionStart))); }
-        }
-
         public void Select(int start, int length)
         {
             SelectionStart = start;
