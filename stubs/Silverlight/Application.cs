@@ -84,13 +84,17 @@ namespace System.Windows
             if (Exit != null) Exit(this, EventArgs.Empty);
         }
 
-        /// <summary>Hands an exception from queued work to UnhandledException; false when nothing handled it.</summary>
+        /// <summary>
+        /// Hands an exception from queued work to UnhandledException; one left unhandled goes to the
+        /// browser log, as the plug-in reports it to the page. False when no app runs.
+        /// </summary>
         internal static bool ReportUnhandled(Exception e)
         {
             var app = current;
-            if (app == null || app.UnhandledException == null) return false;
+            if (app == null) return false;
             var args = new ApplicationUnhandledExceptionEventArgs(e is Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e, false);
-            app.UnhandledException(app, args);
+            if (app.UnhandledException != null) app.UnhandledException(app, args);
+            if (!args.Handled) Browser.HtmlPage.Log.Add("error: " + args.ExceptionObject.GetType().Name + ": " + args.ExceptionObject.Message);
             return true;
         }
     }

@@ -16,6 +16,12 @@ using System.Windows.Threading;
 
 namespace SilverlightHost
 {
+    /// <summary>A command the host can't carry out: no such element, or the wrong kind.</summary>
+    public class CommandException : InvalidOperationException
+    {
+        public CommandException(string message) : base(message) { }
+    }
+
     public class Host
     {
         readonly Dispatcher dispatcher = Deployment.Current.Dispatcher;
@@ -25,6 +31,7 @@ namespace SilverlightHost
             Application = application;
             dispatcher.AttachToCurrentThread();
             LayoutManager.Roots.Clear();
+            System.Windows.Browser.HtmlPage.Log.Clear();
         }
 
         public Application Application { get; private set; }
@@ -71,6 +78,8 @@ namespace SilverlightHost
         /// <summary>Carries out one command line, pumps, and gives what it has to say (empty when it worked).</summary>
         public string Run(string line)
         {
+            // First the work that came in while the host waited for the command.
+            Pump(20);
             var parts = line.Trim().Split(new[] { ' ' }, 2);
             var rest = parts.Length > 1 ? parts[1] : string.Empty;
             string result;
@@ -78,7 +87,7 @@ namespace SilverlightHost
             {
                 result = Execute(parts[0], rest);
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is CommandException))
             {
                 if (!Application.ReportUnhandled(e)) throw;
                 result = string.Empty;
@@ -89,13 +98,8 @@ namespace SilverlightHost
 
         string Execute(string verb, string rest)
         {
-            string target = rest, argument = null;
-            if (verb == "type" || verb == "select" || verb == "key" || verb == "wheel" || verb == "drag")
-            {
-                var split = SplitTarget(rest);
-                target = split[0];
-                argument = split[1];
-            }
+            var split = SplitTarget(rest);
+            string target = split[0], argument = split[1];
             switch (verb)
             {
                 case "quit":
@@ -105,13 +109,13 @@ namespace SilverlightHost
                 case "check":
                     return Click(Find(target));
                 case "type":
-                    var box = Find(target) as TextBox ?? throw new InvalidOperationException(target + " is no text box");
+                    var box = Find(target) as TextBox ?? throw new CommandException(target + " is no text box");
                     box.Focus();
                     box.Text = argument;
                     return string.Empty;
                 case "select":
-                    var list = Find(target) as ItemsControl ?? throw new InvalidOperationException(target + " is no list");
-                    var container = list.Containers.OfType<UIElement>().FirstOrDefault(c => Shown(c).Contains(argument)) ?? throw new InvalidOperationException("No item " + argument);
+                    var list = Find(target) as ItemsControl ?? throw new CommandException(target + " is no list");
+                    var container = list.Containers.OfType<UIElement>().FirstOrDefault(c => Shown(c).Contains(argument)) ?? throw new CommandException("No item " + argument);
                     return Click(container);
                 case "key":
                     var element = Find(target);
@@ -165,7 +169,7 @@ namespace SilverlightHost
             var visible = Visible(Top()).ToList();
             return visible.OfType<FrameworkElement>().FirstOrDefault(e => e.Name == target)
                 ?? visible.FirstOrDefault(e => OwnText(e) == target)
-                ?? throw new InvalidOperationException("Nothing on the screen is named or shows '" + target + "'");
+                ?? throw new CommandException("Nothing on the screen is named or shows '" + target + "'");
         }
 
         UIElement Top()
@@ -208,12 +212,9 @@ namespace SilverlightHost
         {
             var text = new StringBuilder();
             foreach (var root in ScreenRoots()) Print(root, 0, text);
-            foreach (var line in Log) text.AppendLine(line);
+            foreach (var line in System.Windows.Browser.HtmlPage.Log) text.AppendLine(line);
             return text.ToString();
         }
-
-        /// <summary>What the host shows beside the app: message boxes and the browser log.</summary>
-        public static readonly List<string> Log = new List<string>();
 
         static void Print(UIElement element, int depth, StringBuilder text)
         {
