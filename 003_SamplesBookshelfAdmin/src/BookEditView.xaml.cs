@@ -12,6 +12,7 @@ namespace Samples.Bookshelf.Admin {
         /// </summary>
         public void Clear() {
             BuySectionView.Clean();
+            BookImageUpload.Clear();
             ShowMessageBoxBehavior.Detach();
             ConfirmCancelBookEdit.Detach();
             DataContext = null;

@@ -12,7 +12,7 @@ namespace Samples.Bookshelf.Admin
     /// </summary>
     public class ConfirmActionBehavior : Behavior<FrameworkElement>
     {
-        private Messenger messenger = Messenger.Default;
+        private Messenger messenger = (Messenger)Messenger.Default;
         private ConfirmActionWindow childWindow;
         private string identity;
 

@@ -13,7 +13,7 @@ namespace Samples.Bookshelf.Admin
     /// </summary>
     public class OpenImageBehavior : Behavior<FrameworkElement>
     {
-        private Messenger messenger = Messenger.Default;
+        private Messenger messenger = (Messenger)Messenger.Default;
         private string identity;
         
         public string Identity

@@ -65,6 +65,8 @@ namespace Samples.Bookshelf.Admin
             {
                 this.CategoriesListBox.SelectedItem = selection[0].Item;
             }
+
+            ((ShelvesViewModel)this.DataContext).UpdateOrder();
         }
 
         #endregion

@@ -352,6 +352,9 @@ namespace System.Windows.Data
             target.PropertyValueChanged += OnTargetPropertyChanged;
             var element = target as UIElement;
             if (element != null) element.VisualParentChanged += Refresh;
+            // An element named from inside a template is found once the template's content is in the tree.
+            var framework = target as FrameworkElement;
+            if (framework != null && binding.ElementName != null) framework.Loaded += (sender, e) => Refresh();
             Refresh();
         }
 
@@ -432,13 +435,19 @@ namespace System.Windows.Data
             dirty = true;
             bool deferred = binding.UpdateSourceTrigger == UpdateSourceTrigger.Explicit
                 || (target is TextBox && property == TextBox.TextProperty);
-            if (!deferred) UpdateSource();
+            if (!deferred) UpdateSourceIfChanged();
+        }
+
+        /// <summary>Writes the target's value to the source when it changed since the last write.</summary>
+        internal void UpdateSourceIfChanged()
+        {
+            if (dirty) UpdateSource();
         }
 
         /// <summary>Writes the target's value to the source; an exception becomes a validation error when the binding asks.</summary>
         public void UpdateSource()
         {
-            if (!IsTwoWay || !dirty || leaf == null) return;
+            if (!IsTwoWay || leaf == null) return;
             dirty = false;
             var steps = binding.Path.Steps;
             var last = steps[steps.Count - 1];

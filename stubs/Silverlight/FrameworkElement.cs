@@ -88,6 +88,9 @@ namespace System.Windows
         /// <summary>The names that XAML gave inside this element, when it is the root of a load or template.</summary>
         internal Dictionary<string, object> NameScope { get; set; }
 
+        /// <summary>A template's root: names not found in it are looked up in the XAML that holds the template.</summary>
+        internal bool IsTemplateRoot { get; set; }
+
         internal override IEnumerable<DependencyProperty> InheritingProperties
         {
             get { yield return DataContextProperty; }
@@ -99,7 +102,7 @@ namespace System.Windows
             {
                 object found;
                 if (element.NameScope != null && element.NameScope.TryGetValue(name, out found)) return found;
-                if (element.NameScope != null && element.TemplatedParent == null) break;
+                if (element.NameScope != null && element.TemplatedParent == null && !element.IsTemplateRoot) break;
             }
             return SelfAndDescendants().OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name);
         }

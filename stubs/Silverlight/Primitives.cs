@@ -137,7 +137,7 @@ namespace System.Windows.Controls
             base.OnLostFocus(e);
             // A two-way binding on Text writes to its source when the box loses focus.
             var binding = GetBindingExpression(TextProperty);
-            if (binding != null && binding.ParentBinding.UpdateSourceTrigger == UpdateSourceTrigger.Default) binding.UpdateSource();
+            if (binding != null && binding.ParentBinding.UpdateSourceTrigger == UpdateSourceTrigger.Default) binding.UpdateSourceIfChanged();
         }
 
         static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -57,6 +57,15 @@ namespace System.Windows.Markup
                 new XamlLoader(component, assembly).Load(XElement.Load(stream), component);
         }
 
+        internal static object CreateComponent(Assembly assembly, Uri resourceLocator)
+        {
+            var file = Path.GetFileName(resourceLocator.OriginalString);
+            var name = assembly.GetManifestResourceNames().FirstOrDefault(n => n == file || n.EndsWith("." + file, StringComparison.Ordinal))
+                ?? throw new IOException("No XAML resource for " + resourceLocator);
+            using (var stream = assembly.GetManifestResourceStream(name))
+                return Activator.CreateInstance(assembly.GetType((string)XElement.Load(stream).Attribute(XName.Get("Class", XamlNs)), true));
+        }
+
         internal object Load(XElement element, object existing)
         {
             var result = Create(element, existing, null);
@@ -85,12 +94,19 @@ namespace System.Windows.Markup
             {
                 var parts = ns.Substring("clr-namespace:".Length).Split(';');
                 var assemblyName = parts.Length > 1 ? parts[1].Substring(parts[1].IndexOf('=') + 1) : null;
-                var assembly = assemblyName == null ? localAssembly : AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName) ?? Assembly.Load(assemblyName);
-                var type = assembly.GetType(parts[0] + "." + local);
+                var assembly = assemblyName == null ? localAssembly : AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName) ?? TryLoad(assemblyName);
+                // Silverlight's own assemblies (Interactivity, the toolkit, navigation) are this stand-in.
+                var type = (assembly ?? typeof(XamlLoader).Assembly).GetType(parts[0] + "." + local);
                 if (type == null) throw new XamlParseException("Unknown type " + parts[0] + "." + local);
                 return type;
             }
             return KnownTypes.Find(local) ?? throw new XamlParseException("Unknown type " + local);
+        }
+
+        static Assembly TryLoad(string assemblyName)
+        {
+            try { return Assembly.Load(assemblyName); }
+            catch (FileNotFoundException) { return null; }
         }
 
         Type ResolveTypeName(XElement scope, string qualified)
@@ -248,6 +264,7 @@ namespace System.Windows.Markup
                 var loader = new XamlLoader(component, localAssembly) { dictionaries = scopeDictionaries.ToList(), templatedParent = parent };
                 var result = (FrameworkElement)loader.Create(root, null, null);
                 result.NameScope = loader.names;
+                result.IsTemplateRoot = true;
                 return result;
             };
             return template;

@@ -111,7 +111,7 @@ namespace SilverlightHost
                 case "type":
                     var box = Find(target) as TextBox ?? throw new CommandException(target + " is no text box");
                     box.Focus();
-                    box.Text = argument;
+                    box.Text = argument.Length > 1 && argument.StartsWith("'") && argument.EndsWith("'") ? argument.Substring(1, argument.Length - 2) : argument;
                     return string.Empty;
                 case "select":
                     var list = Find(target) as ItemsControl ?? throw new CommandException(target + " is no list");
@@ -125,6 +125,19 @@ namespace SilverlightHost
                     var focused = (UIElement)FocusManager.GetFocusedElement() ?? element;
                     focused.RaiseRoutedEvent(UIElement.KeyDownEvent, new KeyEventArgs(key));
                     focused.RaiseRoutedEvent(UIElement.KeyUpEvent, new KeyEventArgs(key));
+                    return string.Empty;
+                case "drag":
+                    // drag T item onto: the item takes the place of the other one.
+                    var dragTarget = Find(target) as ListBoxDragDropTarget ?? throw new CommandException(target + " is no drag and drop target");
+                    var dragged = (ItemsControl)dragTarget.Content;
+                    var places = SplitTarget(argument);
+                    var from = dragged.Containers.FindIndex(c => Shown((UIElement)c) == places[0]);
+                    var onto = dragged.Containers.FindIndex(c => Shown((UIElement)c) == places[1]);
+                    if (from < 0 || onto < 0) throw new CommandException("No item " + (from < 0 ? places[0] : places[1]));
+                    dragTarget.Drag(dragged.Items[from], onto);
+                    return string.Empty;
+                case "file":
+                    OpenFileDialog.NextFile = rest.Trim().Trim('\'');
                     return string.Empty;
                 case "wheel":
                     var wheeled = Find(target);
@@ -163,13 +176,28 @@ namespace SilverlightHost
             return element.TransformToVisual(null).Transform(new Point(element.RenderSize.Width / 2, element.RenderSize.Height / 2));
         }
 
-        /// <summary>The visible element with that x:Name, else the one whose shown text it is.</summary>
+        /// <summary>
+        /// The visible element with that x:Name, else the one whose shown text it is. "Outer/inner"
+        /// looks inside Outer; "name[2]" takes the second of several.
+        /// </summary>
         public UIElement Find(string target)
         {
-            var visible = Visible(Top()).ToList();
-            return visible.OfType<FrameworkElement>().FirstOrDefault(e => e.Name == target)
-                ?? visible.FirstOrDefault(e => OwnText(e) == target)
-                ?? throw new CommandException("Nothing on the screen is named or shows '" + target + "'");
+            UIElement scope = Top();
+            foreach (var part in target.Split('/'))
+            {
+                int index = 1;
+                var name = part;
+                if (part.EndsWith("]") && part.Contains("["))
+                {
+                    name = part.Substring(0, part.LastIndexOf('['));
+                    index = int.Parse(part.Substring(name.Length + 1).TrimEnd(']'));
+                }
+                var visible = Visible(scope).ToList();
+                var named = visible.OfType<FrameworkElement>().Where(e => e.Name == name).ToList<UIElement>();
+                var matches = named.Count > 0 ? named : visible.Where(e => OwnText(e) == name).ToList();
+                scope = matches.Skip(index - 1).FirstOrDefault() ?? throw new CommandException("Nothing on the screen is named or shows '" + target + "'");
+            }
+            return scope;
         }
 
         UIElement Top()
