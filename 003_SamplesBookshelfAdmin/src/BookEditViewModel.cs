@@ -338,6 +338,10 @@ namespace Samples.Bookshelf.Admin
                     // Runs after the server call returns; passing false marks the book as
                     // unmodified, so the save command becomes disabled until the next edit.
                     UpdateCanSave(false);
+
+                    // Reloads the stored links once the save is done, so the next save compares
+                    // against the server state, including links just added.
+                    dataContext.LoadBookCategories(currentBook, bookCategories => currentBookOriginalCategories = bookCategories.ToArray());
                     
                     // Doesn't provide information that the add/update occured succesfully, which is OK for now..
                     ViewModelLocator.SearchViewModelStatic.SearchTags.Refresh();
@@ -591,10 +595,6 @@ namespace Samples.Bookshelf.Admin
                     }
                 }
             }
-
-            // Reloads the stored links so the next save compares against the server state,
-            // including links just added here.
-            dataContext.LoadBookCategories(currentBook, bookCategories => currentBookOriginalCategories = bookCategories.ToArray());
         }
 
         private void SetState()

@@ -132,6 +132,13 @@ namespace System.Windows.Controls
             return new Size(Math.Max(size.Width, 60) + 8, size.Height + 6);
         }
 
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            e.Handled = true;
+            Focus();
+        }
+
         protected override void OnLostFocus(RoutedEventArgs e)
         {
             base.OnLostFocus(e);

@@ -25,6 +25,7 @@ namespace SilverlightHost
     public class Host
     {
         readonly Dispatcher dispatcher = Deployment.Current.Dispatcher;
+        int logShown;
 
         public Host(Application application)
         {
@@ -111,11 +112,11 @@ namespace SilverlightHost
                 case "type":
                     var box = Find(target) as TextBox ?? throw new CommandException(target + " is no text box");
                     box.Focus();
-                    box.Text = argument.Length > 1 && argument.StartsWith("'") && argument.EndsWith("'") ? argument.Substring(1, argument.Length - 2) : argument;
+                    box.Text = Unquote(argument);
                     return string.Empty;
                 case "select":
                     var list = Find(target) as ItemsControl ?? throw new CommandException(target + " is no list");
-                    var container = list.Containers.OfType<UIElement>().FirstOrDefault(c => Shown(c).Contains(argument)) ?? throw new CommandException("No item " + argument);
+                    var container = list.Containers.OfType<UIElement>().FirstOrDefault(c => Shown(c).Contains(Unquote(argument))) ?? throw new CommandException("No item " + argument);
                     return Click(container);
                 case "key":
                     var element = Find(target);
@@ -146,6 +147,11 @@ namespace SilverlightHost
                 default:
                     return "Unknown command " + verb;
             }
+        }
+
+        static string Unquote(string text)
+        {
+            return text.Length > 1 && text.StartsWith("'") && text.EndsWith("'") ? text.Substring(1, text.Length - 2) : text;
         }
 
         /// <summary>"name rest" or "'shown text' rest".</summary>
@@ -240,7 +246,10 @@ namespace SilverlightHost
         {
             var text = new StringBuilder();
             foreach (var root in ScreenRoots()) Print(root, 0, text);
-            foreach (var line in System.Windows.Browser.HtmlPage.Log) text.AppendLine(line);
+            // Message boxes and the browser log: what came since the screen was last shown.
+            var log = System.Windows.Browser.HtmlPage.Log;
+            foreach (var line in log.Skip(logShown)) text.AppendLine(line);
+            logShown = log.Count;
             return text.ToString();
         }
 
