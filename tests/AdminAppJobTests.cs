@@ -120,6 +120,13 @@ namespace Bookshelf.Tests
             host.Run("click Add");
             Assert.Equal("New Shelf 1", Shelves.SelectedCategory.Name);
 
+            // A second new shelf over an unsaved one asks once and drops the unsaved one.
+            host.Run("click Add");
+            host.Run("click OK");
+            Assert.DoesNotContain("ConfirmActionWindow", host.Screen());
+            Assert.Equal("New Shelf 2", Shelves.SelectedCategory.Name);
+            Assert.DoesNotContain(Shelves.Categories, c => c.Name == "New Shelf 1");
+
             host.Run("type CategoryNameTextBox ''");
             Assert.Contains("[] !The category name cannot be empty.", host.Screen());
             host.Run("type CategoryNameTextBox Travel");

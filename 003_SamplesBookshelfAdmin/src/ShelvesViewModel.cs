@@ -326,14 +326,17 @@ namespace Samples.Bookshelf.Admin
                 if (userIsSure)
                 {
                     // An unsaved new shelf exists only in the data context, so discarding it
-                    // removes it rather than leaving a default-named shelf behind.
-                    if (this.isSelectedCategoryNew)
-                    {
-                        //remove an unsaved new category if the user does not want to save it
-                        this.dataContext.RemoveCategory(this.selectedCategory);
-                    }
+                    // removes it rather than leaving a default-named shelf behind. It is removed
+                    // after the new selection, so a bound list losing it selects nothing new.
+                    Category unsavedCategory = this.isSelectedCategoryNew ? this.selectedCategory : null;
 
                     this.SetSelectedCategory(value);
+
+                    if (unsavedCategory != null)
+                    {
+                        //remove an unsaved new category if the user does not want to save it
+                        this.dataContext.RemoveCategory(unsavedCategory);
+                    }
                 }
                 else
                 {
