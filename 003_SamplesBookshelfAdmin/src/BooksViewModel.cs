@@ -9,9 +9,6 @@ namespace Samples.Bookshelf.Admin
     {
         public BooksViewModel(IDataContext dataContext)
         {
-            this.DataContext = dataContext;
         }
-
-        public IDataContext DataContext { get; private set; }
     }
 }

@@ -19,7 +19,6 @@ namespace System.Windows
     {
         None = 0,
         OK = 1,
-        Cancel = 2,
     }
 
     public static class MessageBox
@@ -89,11 +88,6 @@ namespace System.Windows.Controls
         public string Filter { get; set; }
         public bool Multiselect { get; set; }
         public IEnumerable<FileInfo> Files { get; private set; }
-
-        public FileInfo File
-        {
-            get { return Files == null ? null : Files.FirstOrDefault(); }
-        }
 
         public bool? ShowDialog()
         {
