@@ -255,9 +255,10 @@ namespace BookshelfService
             int categoryID = (int)Literal(options["categoryID"]);
             var tags = ((string)Literal(options["tags"])).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim());
             Func<object, bool> hasText = value => ((string)value ?? string.Empty).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+            var links = this.Set("BooksCategories").Rows;
             return this.Set("Books").Rows
                 .Where(b => hasText(b["Title"]) || hasText(b["Author"]))
-                .Where(b => categoryID == -1 || this.Set("BooksCategories").Rows.Any(l => Equals(l["BookID"], b["ID"]) && (int)l["CategoryID"] == categoryID))
+                .Where(b => categoryID == -1 || links.Any(l => Equals(l["BookID"], b["ID"]) && (int)l["CategoryID"] == categoryID))
                 .Where(b => tags.All(t => ((string)b["Tags"] ?? string.Empty).Split(',').Any(own => own.Trim().Equals(t, StringComparison.OrdinalIgnoreCase))))
                 .OrderBy(b => (string)b["Title"])
                 .ToList();

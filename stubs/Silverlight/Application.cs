@@ -72,12 +72,6 @@ namespace System.Windows
             XamlLoader.LoadComponent(component, resourceLocator);
         }
 
-        /// <summary>A page of the app's own XAML, the x:Class that the .xaml file the uri names gives.</summary>
-        internal object CreatePage(Uri uri)
-        {
-            return XamlLoader.CreateComponent(GetType().Assembly, uri);
-        }
-
         /// <summary>Raises Startup with the plug-in's initParams; the host calls it.</summary>
         public void Start(IDictionary<string, string> initParams)
         {

@@ -111,55 +111,45 @@ namespace System.Windows.Interactivity
         }
     }
 
-    public sealed class BehaviorCollection : Collection<Behavior>
+    /// <summary>The behaviors or triggers of one element: each is attached to it when added.</summary>
+    public sealed class AttachedCollection<T> : Collection<T>
     {
         readonly DependencyObject owner;
+        readonly Action<T, DependencyObject> attach;
 
-        internal BehaviorCollection(DependencyObject owner)
+        internal AttachedCollection(DependencyObject owner, Action<T, DependencyObject> attach)
         {
             this.owner = owner;
+            this.attach = attach;
         }
 
-        protected override void InsertItem(int index, Behavior item)
+        protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            item.Attach(owner);
-        }
-    }
-
-    public sealed class TriggerCollection : Collection<TriggerBase>
-    {
-        readonly DependencyObject owner;
-
-        internal TriggerCollection(DependencyObject owner)
-        {
-            this.owner = owner;
-        }
-
-        protected override void InsertItem(int index, TriggerBase item)
-        {
-            base.InsertItem(index, item);
-            item.Attach(owner);
+            attach(item, owner);
         }
     }
 
     public static class Interaction
     {
-        static readonly DependencyProperty BehaviorsProperty = DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), null);
-        static readonly DependencyProperty TriggersProperty = DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), null);
+        static readonly DependencyProperty BehaviorsProperty = DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(AttachedCollection<Behavior>), typeof(Interaction), null);
+        static readonly DependencyProperty TriggersProperty = DependencyProperty.RegisterAttached("ShadowTriggers", typeof(AttachedCollection<TriggerBase>), typeof(Interaction), null);
 
-        public static BehaviorCollection GetBehaviors(DependencyObject obj)
+        public static AttachedCollection<Behavior> GetBehaviors(DependencyObject obj)
         {
-            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
-            if (behaviors == null) obj.SetValue(BehaviorsProperty, behaviors = new BehaviorCollection(obj));
-            return behaviors;
+            return Get<Behavior>(obj, BehaviorsProperty, (behavior, owner) => behavior.Attach(owner));
         }
 
-        public static TriggerCollection GetTriggers(DependencyObject obj)
+        public static AttachedCollection<TriggerBase> GetTriggers(DependencyObject obj)
         {
-            var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
-            if (triggers == null) obj.SetValue(TriggersProperty, triggers = new TriggerCollection(obj));
-            return triggers;
+            return Get<TriggerBase>(obj, TriggersProperty, (trigger, owner) => trigger.Attach(owner));
+        }
+
+        static AttachedCollection<T> Get<T>(DependencyObject obj, DependencyProperty property, Action<T, DependencyObject> attach)
+        {
+            var collection = (AttachedCollection<T>)obj.GetValue(property);
+            if (collection == null) obj.SetValue(property, collection = new AttachedCollection<T>(obj, attach));
+            return collection;
         }
     }
 }

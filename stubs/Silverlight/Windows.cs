@@ -114,7 +114,7 @@ namespace System.Windows.Controls
 
         public bool Navigate(Uri source)
         {
-            var page = Application.Current.CreatePage(UriMapper == null ? source : UriMapper.MapUri(source));
+            var page = XamlLoader.CreateComponent(Application.Current.GetType().Assembly, UriMapper == null ? source : UriMapper.MapUri(source));
             var args = new NavigationEventArgs(page, source);
             var old = Content as Page;
             if (old != null) old.NavigatedFrom(args);

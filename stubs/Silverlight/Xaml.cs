@@ -50,20 +50,23 @@ namespace System.Windows.Markup
         internal static void LoadComponent(object component, Uri resourceLocator)
         {
             var assembly = component.GetType().Assembly;
-            var file = Path.GetFileName(resourceLocator.OriginalString);
-            var name = assembly.GetManifestResourceNames().FirstOrDefault(n => n == file || n.EndsWith("." + file, StringComparison.Ordinal))
-                ?? throw new IOException("No XAML resource for " + resourceLocator);
-            using (var stream = assembly.GetManifestResourceStream(name))
-                new XamlLoader(component, assembly).Load(XElement.Load(stream), component);
+            new XamlLoader(component, assembly).Load(ReadResource(assembly, resourceLocator), component);
         }
 
+        /// <summary>A new instance of the x:Class that an embedded .xaml file names; its constructor loads the file.</summary>
         internal static object CreateComponent(Assembly assembly, Uri resourceLocator)
+        {
+            return Activator.CreateInstance(assembly.GetType((string)ReadResource(assembly, resourceLocator).Attribute(XName.Get("Class", XamlNs)), true));
+        }
+
+        /// <summary>The embedded .xaml file that the uri's file name names.</summary>
+        static XElement ReadResource(Assembly assembly, Uri resourceLocator)
         {
             var file = Path.GetFileName(resourceLocator.OriginalString);
             var name = assembly.GetManifestResourceNames().FirstOrDefault(n => n == file || n.EndsWith("." + file, StringComparison.Ordinal))
                 ?? throw new IOException("No XAML resource for " + resourceLocator);
             using (var stream = assembly.GetManifestResourceStream(name))
-                return Activator.CreateInstance(assembly.GetType((string)XElement.Load(stream).Attribute(XName.Get("Class", XamlNs)), true));
+                return XElement.Load(stream);
         }
 
         internal object Load(XElement element, object existing)
