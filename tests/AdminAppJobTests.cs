@@ -211,6 +211,7 @@ namespace Bookshelf.Tests
             Assert.Equal(2, Editor.CurrentBookBuyLinks.Count);
 
             host.Run("type TitleTextBox 'Stars Over Glass, 2nd ed.'");
+            host.Run("type PublishDateTextBox 2015-07-08");
             host.Run("type BookTagsView/TagTextBox optics");
             host.Run("click BookTagsView/AddTagButton");
             host.Run("check ShelvesList/Travel");
@@ -220,6 +221,7 @@ namespace Bookshelf.Tests
 
             Assert.Contains("<d:Title>Stars Over Glass, 2nd ed.</d:Title>", Service("Books(2)"));
             Assert.Contains("<d:Tags>science,history,optics</d:Tags>", Service("Books(2)"));
+            Assert.Contains("<d:PublishDate m:type=\"Edm.DateTime\">2015-07-08T00:00:00</d:PublishDate>", Service("Books(2)"));
             Assert.Contains("optics", Service("Tags()"));
             Assert.Contains("<d:CategoryID m:type=\"Edm.Int32\">3</d:CategoryID>", Service("BooksCategories()?$filter=BookID eq 2"));
             Assert.DoesNotContain("other-shop", Service("BuyLinks()?$filter=BookID eq 2"));

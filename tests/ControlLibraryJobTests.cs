@@ -24,8 +24,6 @@ namespace Bookshelf.Tests
 
         public ControlLibraryJobTests()
         {
-            // A small plug-in area, so that the shelves are larger than the zoomable box's view.
-            LayoutManager.HostSize = new Size(200, 130);
             host.Start(string.Empty);
             page = (MainPage)host.Application.RootVisual;
             box = (ZoomableBox)page.Cabinet.FindTemplateChild("ZoomableBox");
@@ -111,43 +109,40 @@ namespace Bookshelf.Tests
         [Fact]
         public void J5_ControllerKeysWheelAndDragMoveAndZoomTheChild()
         {
+            // At the host's own plug-in area the shelves fill the view at 1, so only zooming in frees the moves.
             host.Run("click ZoomInButton");
             Assert.Equal(1.2, box.CurrentZoomLevel, 6);
+            Assert.DoesNotContain("(disabled)", Controller());
+            for (int i = 0; i < 4; i++) host.Run("click ZoomInButton");
+            Assert.Equal(box.MaxZoomLevel, box.CurrentZoomLevel);
+            Assert.Contains("ZoomInButton (disabled)", Controller());
+            Assert.DoesNotContain("ZoomOutButton (disabled)", Controller());
 
             // A press moves one step; the release snaps to the next step of the grid.
-            double step = box.DeltaX * box.CurrentZoomLevel;
-            host.Run("key ZoomableBoxController Right");
-            Assert.Equal(-2 * step, ChildPosition.X, 6);
-            host.Run("key ZoomableBoxController Left");
-            Assert.Equal(0, ChildPosition.X, 6);
-
-            host.Run("wheel ZoomableBox 120");
-            Assert.Equal(1.44, box.CurrentZoomLevel, 6);
-
+            double stepX = box.DeltaX * box.CurrentZoomLevel, stepY = box.DeltaY * box.CurrentZoomLevel;
             var start = ChildPosition;
-            var at = box.TransformToVisual(null).Transform(new Point(100, 100));
-            box.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(at));
-            box.RaiseRoutedEvent(UIElement.MouseMoveEvent, new MouseEventArgs(new Point(at.X - 10, at.Y - 5)));
-            box.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(at.X - 10, at.Y - 5)));
-            host.Pump();
-            Assert.Equal(new Point(start.X - 20, start.Y - 10), ChildPosition);
+            host.Run("key ZoomableBoxController Right");
+            host.Run("key ZoomableBoxController Down");
+            Assert.Equal(new Point(-stepX * Math.Ceiling(1 - start.X / stepX), -stepY * Math.Ceiling(1 - start.Y / stepY)), ChildPosition);
+            Assert.Contains(string.Format("#ChildPresenter at ({0}, {1}) zoom 2", ChildPosition.X, ChildPosition.Y), host.Screen());
+
+            // Dragging moves the child twice as far as the mouse.
+            var moved = ChildPosition;
+            host.Run("drag ZoomableBox -10 -5");
+            Assert.Equal(new Point(moved.X - 20, moved.Y - 10), ChildPosition);
+
+            host.Run("wheel ZoomableBox -120");
+            Assert.Equal(2 / 1.2, box.CurrentZoomLevel, 6);
+            for (int i = 0; i < 3; i++) host.Run("click ZoomOutButton");
+            // Zooming out stops where the child still fills the view, above MinZoomLevel here.
+            Assert.Equal(1, box.CurrentZoomLevel, 6);
+            Assert.Equal("disabled", host.Run("click ZoomOutButton"));
         }
 
-        [Fact]
-        public void ZoomStaysWithinItsLimitsAndNeverShrinksBelowTheView()
+        string Controller()
         {
-            for (int i = 0; i < 6; i++) host.Run("click ZoomInButton");
-            Assert.Equal(box.MaxZoomLevel, box.CurrentZoomLevel);
-            Assert.Equal("disabled", host.Run("click ZoomInButton"));
-
-            for (int i = 0; i < 8; i++) host.Run("click ZoomOutButton");
-            // Zooming out stops where the child still fills the view, above MinZoomLevel here.
-            Assert.True(box.CurrentZoomLevel > box.MinZoomLevel);
-            Assert.True(child.ActualWidth * box.CurrentZoomLevel >= box.ActualWidth - 0.001);
-            Assert.True(child.ActualHeight * box.CurrentZoomLevel >= box.ActualHeight - 0.001);
-            double floor = box.CurrentZoomLevel;
-            host.Run("click ZoomOutButton");
-            Assert.Equal(floor, box.CurrentZoomLevel, 3);
+            var screen = host.Screen();
+            return screen.Substring(screen.IndexOf("ZoomableBoxController #"));
         }
 
         [Fact]

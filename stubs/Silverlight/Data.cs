@@ -240,13 +240,13 @@ namespace System.Windows
                 if (text.EndsWith("*", StringComparison.Ordinal)) return new GridLength(text.Length == 1 ? 1 : ParseDouble(text.TrimEnd('*')), GridUnitType.Star);
                 return new GridLength(ParseDouble(text));
             }
+            if (typeof(IConvertible).IsAssignableFrom(type)) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
             var n = Numbers(text);
             if (type == typeof(Thickness)) return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             if (type == typeof(CornerRadius)) return new CornerRadius(n[0]);
             if (type == typeof(Point)) return new Point(n[0], n[1]);
             if (type == typeof(Size)) return new Size(n[0], n[1]);
             if (type == typeof(Rect)) return new Rect(n[0], n[1], n[2], n[3]);
-            if (typeof(IConvertible).IsAssignableFrom(type)) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
             return null;
         }
 

@@ -147,8 +147,9 @@ namespace System.Windows.Controls
 
         static void OnPositionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            // The canvas places its children, so it is the one that arranges again.
             var element = d as UIElement;
-            if (element != null) element.InvalidateArrange();
+            if (element != null && element.VisualParent != null) element.VisualParent.InvalidateArrange();
         }
     }
 

@@ -195,13 +195,46 @@ namespace System.Windows
 
         #region Layout
 
+        // What the last measure and arrange were given, and whether they still hold. A valid element
+        // given the same again hands its children what they had; its own override runs only when a
+        // child's desired size changed (measure), or when it was measured again (arrange).
+        Size? measuredWith;
+        Rect? arrangedIn;
+        bool measureValid, arrangeValid;
+
         public void Measure(Size availableSize)
         {
+            if (measureValid && measuredWith == availableSize && (Visibility == Visibility.Collapsed || !MeasureChildrenAgain())) return;
+            measuredWith = availableSize;
+            arrangeValid = false;
             DesiredSize = Visibility == Visibility.Collapsed ? new Size() : MeasureCore(availableSize);
+            measureValid = true;
+        }
+
+        /// <summary>Measures the children with what they were last given; true if a desired size changed.</summary>
+        bool MeasureChildrenAgain()
+        {
+            bool changed = false;
+            foreach (var child in visualChildren.Where(c => c.measuredWith.HasValue).ToList())
+            {
+                var previous = child.DesiredSize;
+                child.Measure(child.measuredWith.Value);
+                changed |= child.DesiredSize != previous;
+            }
+            return changed;
         }
 
         public void Arrange(Rect finalRect)
         {
+            if (arrangeValid && arrangedIn.Equals(finalRect))
+            {
+                if (Visibility != Visibility.Collapsed)
+                    foreach (var child in visualChildren.Where(c => c.arrangedIn.HasValue).ToList())
+                        child.Arrange(child.arrangedIn.Value);
+                return;
+            }
+            arrangedIn = finalRect;
+            arrangeValid = true;
             if (Visibility == Visibility.Collapsed)
             {
                 SetRenderSize(new Size());
@@ -233,11 +266,13 @@ namespace System.Windows
 
         public void InvalidateMeasure()
         {
+            measureValid = false;
             LayoutManager.Invalidate();
         }
 
         public void InvalidateArrange()
         {
+            arrangeValid = false;
             LayoutManager.Invalidate();
         }
 

@@ -3,6 +3,7 @@
 // takes commands (click, type, select, check, drag, key, wheel, file, quit). Tests use the same API.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -128,10 +129,12 @@ namespace SilverlightHost
                     focused.RaiseRoutedEvent(UIElement.KeyUpEvent, new KeyEventArgs(key));
                     return string.Empty;
                 case "drag":
-                    // drag T item onto: the item takes the place of the other one.
-                    var dragTarget = Find(target) as ListBoxDragDropTarget ?? throw new CommandException(target + " is no drag and drop target");
-                    var dragged = (ItemsControl)dragTarget.Content;
+                    // drag T item onto: the item takes the place of the other one; drag T dx dy: the mouse moves by (dx, dy) over T.
+                    var dragElement = Find(target);
                     var places = SplitTarget(argument);
+                    var dragTarget = dragElement as ListBoxDragDropTarget;
+                    if (dragTarget == null) return DragBy(dragElement, double.Parse(places[0], CultureInfo.InvariantCulture), double.Parse(places[1], CultureInfo.InvariantCulture));
+                    var dragged = (ItemsControl)dragTarget.Content;
                     var from = dragged.Containers.FindIndex(c => Shown((UIElement)c) == places[0]);
                     var onto = dragged.Containers.FindIndex(c => Shown((UIElement)c) == places[1]);
                     if (from < 0 || onto < 0) throw new CommandException("No item " + (from < 0 ? places[0] : places[1]));
@@ -174,6 +177,17 @@ namespace SilverlightHost
             element.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(point) { ClickCount = 1 });
             var up = UIElement.MouseCaptured ?? element;
             up.RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(point) { ClickCount = 1 });
+            return string.Empty;
+        }
+
+        /// <summary>Presses the left button at the element's middle, moves by (dx, dy) and releases.</summary>
+        static string DragBy(UIElement element, double dx, double dy)
+        {
+            var from = Center(element);
+            var to = new Point(from.X + dx, from.Y + dy);
+            element.RaiseRoutedEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(from));
+            (UIElement.MouseCaptured ?? element).RaiseRoutedEvent(UIElement.MouseMoveEvent, new MouseEventArgs(to));
+            (UIElement.MouseCaptured ?? element).RaiseRoutedEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(to));
             return string.Empty;
         }
 
@@ -282,6 +296,12 @@ namespace SilverlightHost
             if (toggle != null && toggle.IsChecked == true) line.Append(" (checked)");
             var item = element as ListBoxItem;
             if (item != null && item.IsSelected) line.Append(" (selected)");
+            // Where a canvas placed it and how far its render transform scales it, when it shows.
+            var left = element.VisualParent is Canvas ? Canvas.GetLeft(element) : 0;
+            var top = element.VisualParent is Canvas ? Canvas.GetTop(element) : 0;
+            var zoom = element.RenderTransform != null ? element.RenderTransform.Value.M11 : 1;
+            if (left != 0 || top != 0 || zoom != 1) line.AppendFormat(CultureInfo.InvariantCulture, " at ({0:0.##}, {1:0.##})", left, top);
+            if (zoom != 1) line.AppendFormat(CultureInfo.InvariantCulture, " zoom {0:0.###}", zoom);
             var control = element as Control;
             if (control != null && !control.IsEffectivelyEnabled) line.Append(" (disabled)");
             foreach (var error in Validation.GetErrors(element)) line.Append(" !" + error.ErrorContent);
