@@ -88,6 +88,7 @@ namespace Bookshelf.Tests
             Assert.Equal("Shelf Vegetables", page.Status.Text);
             Assert.True(shelfTop > 0);
             Assert.Equal(-shelfTop * box.CurrentZoomLevel, ChildPosition.Y, 3);
+            Assert.DoesNotContain("ZoomOutButton (disabled)", Controller());
         }
 
         [Fact]

@@ -200,13 +200,23 @@ namespace System.Windows.Controls
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            foreach (var child in Children) child.Measure(availableSize);
+            // Only the children that size an auto row or column (any, where the space is infinite) are measured
+            // before the sizes are known; the others are measured once, in their cells.
+            bool infinite = double.IsInfinity(availableSize.Width) || double.IsInfinity(availableSize.Height);
+            foreach (var child in Children.Where(c => infinite || IsAuto(c, RowProperty, rows.Select(r => r.Height)) || IsAuto(c, ColumnProperty, columns.Select(d => d.Width))))
+                child.Measure(availableSize);
             ComputeSizes(availableSize);
             foreach (var child in Children)
                 child.Measure(CellRect(child).Size());
             for (int i = 0; i < columns.Count; i++) columns[i].ActualWidth = widths[i];
             for (int i = 0; i < rows.Count; i++) rows[i].ActualHeight = heights[i];
             return new Size(widths.Sum(), heights.Sum());
+        }
+
+        static bool IsAuto(UIElement child, DependencyProperty index, IEnumerable<GridLength> lengths)
+        {
+            var list = lengths.ToList();
+            return list.Count > 0 && list[Cell(child, index, list.Count)].IsAuto;
         }
 
         void ComputeSizes(Size size)
