@@ -203,7 +203,8 @@ namespace System.Windows.Controls
             // Only the children that size an auto row or column (any, where the space is infinite) are measured
             // before the sizes are known; the others are measured once, in their cells.
             bool infinite = double.IsInfinity(availableSize.Width) || double.IsInfinity(availableSize.Height);
-            foreach (var child in Children.Where(c => infinite || IsAuto(c, RowProperty, rows.Select(r => r.Height)) || IsAuto(c, ColumnProperty, columns.Select(d => d.Width))))
+            GridLength[] rowLengths = RowLengths, columnLengths = ColumnLengths;
+            foreach (var child in Children.Where(c => infinite || rowLengths[Cell(c, RowProperty, rowLengths.Length)].IsAuto || columnLengths[Cell(c, ColumnProperty, columnLengths.Length)].IsAuto))
                 child.Measure(availableSize);
             ComputeSizes(availableSize);
             foreach (var child in Children)
@@ -213,18 +214,21 @@ namespace System.Windows.Controls
             return new Size(widths.Sum(), heights.Sum());
         }
 
-        static bool IsAuto(UIElement child, DependencyProperty index, IEnumerable<GridLength> lengths)
+        /// <summary>The column widths and row heights as given; one star where none are.</summary>
+        GridLength[] ColumnLengths
         {
-            var list = lengths.ToList();
-            return list.Count > 0 && list[Cell(child, index, list.Count)].IsAuto;
+            get { return columns.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : columns.Select(c => c.Width).ToArray(); }
+        }
+
+        GridLength[] RowLengths
+        {
+            get { return rows.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : rows.Select(r => r.Height).ToArray(); }
         }
 
         void ComputeSizes(Size size)
         {
-            var columnLengths = columns.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : columns.Select(c => c.Width).ToArray();
-            var rowLengths = rows.Count == 0 ? new[] { new GridLength(1, GridUnitType.Star) } : rows.Select(r => r.Height).ToArray();
-            widths = Sizes(columnLengths, size.Width, ColumnProperty, ColumnSpanProperty, c => c.DesiredSize.Width);
-            heights = Sizes(rowLengths, size.Height, RowProperty, RowSpanProperty, c => c.DesiredSize.Height);
+            widths = Sizes(ColumnLengths, size.Width, ColumnProperty, ColumnSpanProperty, c => c.DesiredSize.Width);
+            heights = Sizes(RowLengths, size.Height, RowProperty, RowSpanProperty, c => c.DesiredSize.Height);
         }
 
         /// <summary>Pixel sizes stay, auto sizes take their largest single-cell child, stars share what is left.</summary>

@@ -297,8 +297,9 @@ namespace SilverlightHost
             var item = element as ListBoxItem;
             if (item != null && item.IsSelected) line.Append(" (selected)");
             // Where a canvas placed it and how far its render transform scales it, when it shows.
-            var left = element.VisualParent is Canvas ? Canvas.GetLeft(element) : 0;
-            var top = element.VisualParent is Canvas ? Canvas.GetTop(element) : 0;
+            bool onCanvas = element.VisualParent is Canvas;
+            var left = onCanvas ? Canvas.GetLeft(element) : 0;
+            var top = onCanvas ? Canvas.GetTop(element) : 0;
             var zoom = element.RenderTransform != null ? element.RenderTransform.Value.M11 : 1;
             if (left != 0 || top != 0 || zoom != 1) line.AppendFormat(CultureInfo.InvariantCulture, " at ({0:0.##}, {1:0.##})", left, top);
             if (zoom != 1) line.AppendFormat(CultureInfo.InvariantCulture, " zoom {0:0.###}", zoom);
