@@ -52,6 +52,14 @@ namespace Bookshelf.Tests
             Assert.Equal("Barley", Shelf("Grains"));
             Assert.DoesNotContain("Nothing matches", host.Screen());
 
+            // A moved category moves its shelf, which keeps its items.
+            ((ObservableCollection<Category>)page.Cabinet.CategoriesSource).Move(0, 2);
+            host.Pump();
+            var screen = host.Screen();
+            var shelves = screen.Substring(screen.IndexOf(" Cabinet #Cabinet"));
+            Assert.True(shelves.IndexOf("\"Vegetables\"") < shelves.IndexOf("\"Grains\"") && shelves.IndexOf("\"Grains\"") < shelves.IndexOf("\"Fruit\""));
+            Assert.Equal("Apple,Pear,Plum,Cherry,Grape,Melon", Shelf("Fruit"));
+
             page.Cabinet.CategoriesSource = new ObservableCollection<Category>();
             host.Pump();
             Assert.Contains("\"Nothing matches the filter.\"", host.Screen());

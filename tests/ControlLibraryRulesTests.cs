@@ -112,10 +112,40 @@ namespace Bookshelf.Tests
             wrappers.RemoveAt(2);
             Assert.True(cabinet.IsEmpty);
 
+            // A wrapper replaced by itself keeps its listener.
+            wrappers[1] = wrappers[1];
+            ((CategoryWrapper)wrappers[1]).IsEmpty = false;
+            Assert.False(cabinet.IsEmpty);
+
             cabinet.ItemsSource = null;
             Assert.True(cabinet.IsEmpty);
+            cabinet.Items.Add(new CategoryWrapper("d"));
+            Assert.False(cabinet.IsEmpty);
+            cabinet.Items.Clear();
 
             Assert.Throws<InvalidOperationException>(() => cabinet.ItemsSource = new[] { "not a wrapper" });
+        }
+
+        [Fact]
+        public void CabinetShelvesTakeTheTallestShelfsHeightAndShrinkBack()
+        {
+            var host = new SilverlightHost.Host(new Application());
+            var wrappers = new ObservableCollection<object>
+            {
+                new CategoryWrapper("tall") { IsEnabled = true, CategoryItems = new[] { new Border { Height = 100 } } },
+                new CategoryWrapper("short") { IsEnabled = true, CategoryItems = new[] { new Border { Height = 20 } } },
+            };
+            var cabinet = new Cabinet { ItemsSource = wrappers };
+            host.Application.RootVisual = new StackPanel { Children = { cabinet } };
+            host.Pump();
+            var shelves = wrappers.Select(w => (FrameworkElement)cabinet.ItemContainerGenerator.ContainerFromItem(w)).ToList();
+            double tall = shelves[0].ActualHeight;
+            Assert.True(tall > 100);
+            Assert.Equal(tall, shelves[1].ActualHeight);
+
+            wrappers.RemoveAt(0);
+            host.Pump();
+            Assert.Equal(tall - 80, shelves[1].ActualHeight, 3);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Media;
 
 namespace EvvaTo.Windows.Controls
 {
@@ -301,8 +302,8 @@ namespace EvvaTo.Windows.Controls
         }
 
         /// <summary>
-        /// Reset rebuilds every listener from ItemsSource, and a null ItemsSource means empty. Add
-        /// and Replace attach to e.NewItems[0]. Remove and Replace detach from e.OldItems[0].
+        /// Reset rebuilds every listener from ItemsSource, and a null ItemsSource means empty. Remove
+        /// and Replace detach from e.OldItems[0]; then Add and Replace attach to e.NewItems[0].
         /// </summary>
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
@@ -337,19 +338,20 @@ namespace EvvaTo.Windows.Controls
             }
             else
             {
+                // Detached first, so a wrapper replaced by itself keeps the listener attached again.
+                if (e.Action == NotifyCollectionChangedAction.Remove ||
+                    e.Action == NotifyCollectionChangedAction.Replace)
+                {
+                    object oldItem = e.OldItems[0];
+                    this.DetachFromWrapperPropertyChanged((ICategoryWrapper)oldItem);
+                }
+
                 if (e.Action == NotifyCollectionChangedAction.Add ||
                     e.Action == NotifyCollectionChangedAction.Replace)
                 {
                     object newItem = e.NewItems[0];
                     CheckItemType(newItem);
                     AttachToWrapperPropertyChanged((ICategoryWrapper)newItem);
-                }
-
-                if (e.Action == NotifyCollectionChangedAction.Remove ||
-                    e.Action == NotifyCollectionChangedAction.Replace)
-                {
-                    object oldItem = e.OldItems[0];
-                    this.DetachFromWrapperPropertyChanged((ICategoryWrapper)oldItem);
                 }
 
                 UpdateIsEmpty();
@@ -369,7 +371,10 @@ namespace EvvaTo.Windows.Controls
             double maxHeight = 0;
             foreach (Shelf shelf in GetShelves())
             {
-                maxHeight = Math.Max(maxHeight, shelf.ActualHeight);
+                // A shelf's content height is its template root's desired height, which the Height
+                // set below does not hold up, so shelves shrink back when content goes.
+                var root = VisualTreeHelper.GetChildrenCount(shelf) > 0 ? VisualTreeHelper.GetChild(shelf, 0) as UIElement : null;
+                maxHeight = Math.Max(maxHeight, root == null ? shelf.ActualHeight : Math.Min(shelf.ActualHeight, root.DesiredSize.Height));
             }
             if (maxHeight > 0)
             {
@@ -519,8 +524,9 @@ namespace EvvaTo.Windows.Controls
         private void UpdateIsEmpty()
         {
             // All() returns true on an empty sequence, so a cabinet with no categories counts as
-            // empty. Cast throws if any item is not an ICategoryWrapper.
-            IsEmpty = ItemsSource.Cast<ICategoryWrapper>().All(wrapper => wrapper.IsEmpty);
+            // empty. Items holds ItemsSource's items, or those added directly when it is null. Cast
+            // throws if any item is not an ICategoryWrapper.
+            IsEmpty = Items.Cast<ICategoryWrapper>().All(wrapper => wrapper.IsEmpty);
         }
     }
 }

@@ -180,10 +180,14 @@ namespace EvvaTo.Windows.Controls
             }
 
             // Each event is taken as a change to a single item: only index 0 of NewItems and
-            // OldItems is passed on. Move has no case and is ignored, which leaves the wrapper
-            // order unchanged.
+            // OldItems is passed on. Move is passed on as a remove at the old index and an add at
+            // the new one, so the wrapper order follows the source.
             switch (e.Action)
             {
+                case NotifyCollectionChangedAction.Move:
+                    OnRemove(e.OldItems[0], e.OldStartingIndex);
+                    OnAdd(e.NewItems[0], e.NewStartingIndex);
+                    break;
                 case NotifyCollectionChangedAction.Add:
                     OnAdd(e.NewItems[0], e.NewStartingIndex);
                     break;

@@ -104,13 +104,14 @@ namespace EvvaTo.Windows.Controls
 
             // Cleared before the position check so a release that is not a click still resets the
             // pressed state.
+            bool wasPressed = isMouseLeftButtonDown;
             isMouseLeftButtonDown = false;
 
             var coord = e.GetPosition(this);
 
-            // A click needs press and release at exactly the same point; even a one-pixel shift
-            // means no click.
-            if (mouseDownPosition == coord)
+            // A click needs a press on this item, not cancelled as a drag, and release at exactly
+            // the same point; even a one-pixel shift means no click.
+            if (wasPressed && mouseDownPosition == coord)
             {
                 OnClick(e);
             }

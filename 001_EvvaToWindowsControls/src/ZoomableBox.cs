@@ -932,19 +932,20 @@ namespace EvvaTo.Windows.Controls
         /// </returns>
         private Storyboard CreateMoveStoryboard(Point internalPosition, IEasingFunction easingFunction)
         {
-            // Any running zoom is paused and forgotten first, so its Canvas.Left/Top animation
-            // does not keep fighting the new move. Its scale values stay where they were paused.
+            // Any running zoom is skipped to its end and forgotten first, so its Canvas.Left/Top
+            // animation does not keep fighting the new move, and its scale reaches the level that
+            // currentZoomLevel already holds.
             if (runningZoomStoryboards.Count > 0)
             {
                 foreach (Storyboard storyboard in runningZoomStoryboards.ToArray())
                 {
-                    // The Completed handler is removed before pausing, so a paused zoom never runs
+                    // The Completed handler is removed before skipping, so a skipped zoom never runs
                     // its size and state cleanup.
                     storyboard.Completed -= OnZoomStoryboardCompleted;
 
                     runningZoomStoryboards.Remove(storyboard);
 
-                    storyboard.Pause();
+                    storyboard.SkipToFill();
                 }
             }
 

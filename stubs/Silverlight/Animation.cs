@@ -1,6 +1,6 @@
 // Stand-in for Silverlight's animations (System.Windows.Media.Animation): a storyboard applies each
-// animation's end value at once, raises Completed through the dispatcher, and Pause cancels a
-// pending Completed. Easing functions are kept but not evaluated, since no frames are drawn.
+// animation's end value at once, raises Completed through the dispatcher, and SkipToFill keeps
+// those end values. Easing functions are kept but not evaluated, since no frames are drawn.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -109,7 +109,6 @@ namespace System.Windows.Media.Animation
         readonly Collection<Timeline> children = new Collection<Timeline>();
         readonly List<KeyValuePair<DependencyObject, DependencyProperty>> animated = new List<KeyValuePair<DependencyObject, DependencyProperty>>();
         int run;
-        bool paused;
 
         public Collection<Timeline> Children { get { return children; } }
 
@@ -128,7 +127,6 @@ namespace System.Windows.Media.Animation
         internal void Begin(FrameworkElement nameScope)
         {
             int thisRun = ++run;
-            paused = false;
             foreach (var child in children)
             {
                 var target = (DependencyObject)child.GetValue(TargetProperty);
@@ -144,20 +142,15 @@ namespace System.Windows.Media.Animation
             }
             Dispatcher.BeginInvoke(() =>
             {
-                if (thisRun != run || paused) return;
+                if (thisRun != run) return;
                 foreach (var child in children) child.RaiseCompleted();
                 RaiseCompleted();
             });
         }
 
-        public void Pause()
+        /// <summary>The end values already stand from Begin, and Completed follows as it would.</summary>
+        public void SkipToFill()
         {
-            paused = true;
-        }
-
-        public void Resume()
-        {
-            paused = false;
         }
 
         public void Stop()

@@ -1,4 +1,5 @@
-// Stand-in for Silverlight's transforms, geometries, brushes and images (System.Windows.Media).
+// Stand-in for Silverlight's transforms, geometries, brushes, images and the visual tree's
+// children (System.Windows.Media).
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -106,6 +107,20 @@ namespace System.Windows.Media
 
     public abstract class Geometry : DependencyObject
     {
+    }
+
+    public static class VisualTreeHelper
+    {
+        public static int GetChildrenCount(DependencyObject reference)
+        {
+            var element = reference as UIElement;
+            return element == null ? 0 : element.VisualChildren.Count;
+        }
+
+        public static DependencyObject GetChild(DependencyObject reference, int childIndex)
+        {
+            return ((UIElement)reference).VisualChildren[childIndex];
+        }
     }
 
     public sealed class RectangleGeometry : Geometry
