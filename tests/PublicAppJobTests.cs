@@ -72,12 +72,12 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void AFailedBatchIsReportedAndLoadingGoesOn()
+        public void AFailedBatchIsReportedAndEndsTheLoading()
         {
             var failing = new Host(new App());
             failing.Start("BookshelfService=" + web + "Missing.svc/,BookshelfWeb=" + web);
             Assert.True(failing.PumpUntil(() => failing.Screen().Contains("error: DataServiceRequestException")));
-            Assert.Contains("\"Loading books...\"", failing.Screen());
+            Assert.DoesNotContain("Loading books...", failing.Screen());
         }
     }
 }

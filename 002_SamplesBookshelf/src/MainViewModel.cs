@@ -158,60 +158,66 @@ namespace Samples.Bookshelf
 			// is thrown there too.
 			Deployment.Current.Dispatcher.BeginInvoke(delegate
 			{
-				// back end service that contains data
-				var dataService = (BookshelfEntities)asyncResult.AsyncState;
-
-				// BatchServiceResponse contains response to batch request
-				var batchServiceResponse = dataService.EndExecuteBatch(asyncResult);
-
-				// Any batch status other than 202 Accepted aborts the load, with the whole
-				// response attached to the exception.
-				if (batchServiceResponse.BatchStatusCode != (int)System.Net.HttpStatusCode.Accepted)
+				try
 				{
-					throw new DataServiceRequestException("Failed to process batch request.", null, batchServiceResponse);
-				}
+					// back end service that contains data
+					var dataService = (BookshelfEntities)asyncResult.AsyncState;
 
-				// for each query operation response inside
-				foreach (OperationResponse operationResponse in batchServiceResponse)
+					// BatchServiceResponse contains response to batch request
+					var batchServiceResponse = dataService.EndExecuteBatch(asyncResult);
+
+					// Any batch status other than 202 Accepted aborts the load, with the whole
+					// response attached to the exception.
+					if (batchServiceResponse.BatchStatusCode != (int)System.Net.HttpStatusCode.Accepted)
+					{
+						throw new DataServiceRequestException("Failed to process batch request.", null, batchServiceResponse);
+					}
+
+					// for each query operation response inside
+					foreach (OperationResponse operationResponse in batchServiceResponse)
+					{
+						// One failed operation aborts everything. Properties assigned from earlier
+						// responses stay set, but no change notification is raised for them.
+						if (operationResponse.Error != null)
+						{
+							throw new DataServiceRequestException("Failed to process batch request.", operationResponse.Error);
+						}
+
+						// check response's type to set appropriate property
+						if (operationResponse is QueryOperationResponse<Category>)
+						{
+							// Responses are matched by type, not position, so the order of queries in
+							// the batch does not matter. ToList materializes the results once, so
+							// views and filters can enumerate them repeatedly.
+							this.Categories = ((QueryOperationResponse<Category>)operationResponse).ToList();
+						}
+
+						if (operationResponse is QueryOperationResponse<Book>)
+						{
+							this.Books = ((QueryOperationResponse<Book>)operationResponse).ToList();
+						}
+
+						// since we have received BooksCategories, we need to store them somewhere
+						// to use them when filtering products by category
+						if (operationResponse is QueryOperationResponse<BookCategory>)
+						{
+							this.booksCategories = ((QueryOperationResponse<BookCategory>)operationResponse).ToList();
+						}
+					}
+
+					// notify views them to update
+					this.OnPropertyChanged("Categories");
+					this.OnPropertyChanged("Books");
+					// Classification depends on booksCategories, so views must reclassify now that the
+					// links have arrived.
+					this.OnPropertyChanged("ClassifierFunc");
+				}
+				finally
 				{
-					// One failed operation aborts everything. Properties assigned from earlier
-					// responses stay set, but no change notification is raised for them.
-					if (operationResponse.Error != null)
-					{
-						throw new DataServiceRequestException("Failed to process batch request.", operationResponse.Error);
-					}
-
-					// check response's type to set appropriate property
-					if (operationResponse is QueryOperationResponse<Category>)
-					{
-						// Responses are matched by type, not position, so the order of queries in
-						// the batch does not matter. ToList materializes the results once, so
-						// views and filters can enumerate them repeatedly.
-						this.Categories = ((QueryOperationResponse<Category>)operationResponse).ToList();
-					}
-
-					if (operationResponse is QueryOperationResponse<Book>)
-					{
-						this.Books = ((QueryOperationResponse<Book>)operationResponse).ToList();
-					}
-
-					// since we have received BooksCategories, we need to store them somewhere
-					// to use them when filtering products by category
-					if (operationResponse is QueryOperationResponse<BookCategory>)
-					{
-						this.booksCategories = ((QueryOperationResponse<BookCategory>)operationResponse).ToList();
-					}
+					// Cleared after the notifications, so views see the new data before loading ends;
+					// a failed load ends it too, and its exception still goes on.
+					this.IsLoading = false;
 				}
-
-				// notify views them to update
-				this.OnPropertyChanged("Categories");
-				this.OnPropertyChanged("Books");
-				// Classification depends on booksCategories, so views must reclassify now that the
-				// links have arrived.
-				this.OnPropertyChanged("ClassifierFunc");
-
-				// Cleared after the notifications, so views see the new data before loading ends.
-				this.IsLoading = false;
 			});
 		}
 
