@@ -129,6 +129,7 @@ namespace Bookshelf.Tests
 
             host.Run("type CategoryNameTextBox ''");
             Assert.Contains("[] !The category name cannot be empty.", host.Screen());
+            Assert.Equal("disabled", host.Run("click Save"));
             host.Run("type CategoryNameTextBox Travel");
             Assert.Contains("[Travel] !There is already a category with this name.", host.Screen());
             host.Run("type CategoryNameTextBox 'New Shelf 1'");
@@ -163,6 +164,19 @@ namespace Bookshelf.Tests
             host.Run("click OK");
             Assert.Equal("Travel", Shelves.SelectedCategory.Name);
             Assert.Equal("Novels", Shelves.Categories[0].Name);
+
+            // Adding a shelf asks the same; declined, no new shelf stays; confirmed, the new one is selected and the edited one kept.
+            host.Run("type CategoryNameTextBox Journeys");
+            host.Run("click Add");
+            host.Run("click Cancel");
+            Assert.Equal(new[] { "Novels", "Science", "Travel" }, Shelves.Categories.Select(c => c.Name));
+            host.Run("click Add");
+            host.Run("click OK");
+            Assert.Equal("New Shelf", Shelves.SelectedCategory.Name);
+            Assert.Equal(new[] { "Novels", "Science", "Travel", "New Shelf" }, Shelves.Categories.Select(c => c.Name));
+            Assert.Equal(string.Empty, host.Run("click Save"));
+            Assert.True(host.PumpUntil(() => Service("Categories()").Contains("New Shelf")));
+            Assert.Contains("Travel", Service("Categories()"));
         }
 
         [Fact]
@@ -248,6 +262,23 @@ namespace Bookshelf.Tests
             host.Run("click OK");
             Assert.Equal("Stars Over Glass", first.Title);
             Assert.Equal("Roads of the North", Editor.CurrentBook.Title);
+
+            // Adding a book asks the same: declined, the edited book is saved as itself; confirmed, the new one is added.
+            host.Run("type TitleTextBox 'Roads of the South'");
+            host.Run("click AuthorTextBox");
+            host.Run("click AddBookButton");
+            host.Run("click Cancel");
+            host.Run("click SaveBookButton");
+            Assert.True(host.PumpUntil(() => !Editor.IsSaving));
+            Assert.Contains("<d:Title>Roads of the South</d:Title>", Service("Books(3)"));
+            host.Run("type TitleTextBox 'Roads of the West'");
+            host.Run("click AuthorTextBox");
+            host.Run("click AddBookButton");
+            host.Run("click OK");
+            Editor.CurrentBook.CoverPath = "~/Images/cover1.png";
+            host.Run("click SaveBookButton");
+            Assert.True(host.PumpUntil(() => !Editor.IsSaving));
+            Assert.Equal(new[] { "Roads of the South", "New Book" }, Regex.Matches(Service("Books()"), "<d:Title>(Roads[^<]*|New Book)<").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
         [Fact]
@@ -299,6 +330,9 @@ namespace Bookshelf.Tests
             var tags = new TagsViewModel(DataContext.Instance);
             tags.Load();
             Assert.True(host.PumpUntil(() => tags.AvailableTags.Count == 5));
+            tags.LoadSelectedTags("travel, sea");
+            Assert.Equal(new[] { "travel", "sea" }, tags.SelectedTags);
+            tags.ClearSelectedTags();
 
             tags.CurrentTag = "poetry";
             tags.AddTagCommand.Execute(null);

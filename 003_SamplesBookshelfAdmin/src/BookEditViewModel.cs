@@ -122,6 +122,8 @@ namespace Samples.Bookshelf.Admin
         public ICommand RemoveBuyLinkCommand { get; private set; }
 
         private bool isNew = false;
+        // The book that AddBook made, until it becomes the current book or is declined.
+        private Book addedBook;
 
         private bool isSaving;
         public bool IsSaving
@@ -365,7 +367,7 @@ namespace Samples.Bookshelf.Admin
 
         private void AddBook()
         {
-            CurrentBook = new Book
+            addedBook = new Book
                               {
                                   Title = "New Book",
                                   Author = "Author Name",
@@ -375,10 +377,9 @@ namespace Samples.Bookshelf.Admin
                                   PublishDate = DateTime.Now
                               };
 
-            // Set after the CurrentBook assignment because SetCurrentBook resets isNew to false.
-            // If the assignment is held back by the confirm prompt, isNew is still set here for
-            // the old book.
-            isNew = true;
+            // SetCurrentBook marks it new once it is current, also when the confirm prompt holds
+            // the assignment back until the user answers; a declined one leaves the old book as it is.
+            CurrentBook = addedBook;
         }
 
         private void AddBuyLink()
@@ -478,7 +479,8 @@ namespace Samples.Bookshelf.Admin
                 SetState();
             }
 
-            isNew = false;
+            isNew = book != null && book == addedBook;
+            addedBook = null;
             // Loading a book does not count as modifying it.
             UpdateCanSave(false);
             RaisePropertyChanged(CurrentBookPropertyName);

@@ -31,6 +31,8 @@ namespace Samples.Bookshelf.Admin
         private bool isSelectedCategoryModified;
         private bool isSelectedCategoryNew;
         private bool isLoading;
+        // A shelf that AddCategory made, until it is selected or, with unsaved edits, declined.
+        private Category addedCategory;
 
         #endregion
 
@@ -107,8 +109,9 @@ namespace Samples.Bookshelf.Admin
 
                 string message;
 
-                // Validation runs after the value is stored and Save is enabled, so the exception
-                // only reports the error to the binding and does not reject the value.
+                // Validation runs after the value is stored and Save is refreshed (an invalid name
+                // keeps it disabled), so the exception only reports the error to the binding and
+                // does not reject the value.
                 if (!this.IsCategoryNameValid(this.selectedCategoryName, out message))
                 {
                     throw new Exception(message);
@@ -251,7 +254,7 @@ namespace Samples.Bookshelf.Admin
 
         /// <summary>
         /// OrderPosition = Count puts the new shelf last. It goes into the data context at once and
-        /// is marked new, so leaving it unsaved removes it again.
+        /// is marked new when it is selected, so leaving it unsaved removes it again.
         /// </summary>
         private void AddCategory()
         {
@@ -261,11 +264,10 @@ namespace Samples.Bookshelf.Admin
 
             this.dataContext.AddCategory(category);
 
+            // With unsaved edits the selection waits for the user's answer; SetSelectedCategory
+            // then marks the new shelf, not the current one.
+            this.addedCategory = category;
             this.SelectedCategory = category;
-            // The flags are set after the assignment because SetSelectedCategory clears them.
-            this.isSelectedCategoryModified = true;
-            this.isSelectedCategoryNew = true;
-            this.RaiseCommandCanExecuteChanged(this.SaveCommand);
         }
 
         /// <summary>
@@ -312,7 +314,8 @@ namespace Samples.Bookshelf.Admin
 
         private bool CanSaveCategory()
         {
-            return this.isSelectedCategoryModified;
+            string message;
+            return this.isSelectedCategoryModified && this.IsCategoryNameValid(this.selectedCategoryName, out message);
         }
 
         #endregion
@@ -340,6 +343,13 @@ namespace Samples.Bookshelf.Admin
                 }
                 else
                 {
+                    // A declined new shelf is dropped again.
+                    if (value == this.addedCategory)
+                    {
+                        this.addedCategory = null;
+                        this.dataContext.RemoveCategory(value);
+                    }
+
                     // Declining re-raises the property so a bound list moves its selection back to
                     // the unchanged current category.
                     this.RaisePropertyChanged(SelectedCategoryPropertyName);
@@ -355,12 +365,13 @@ namespace Samples.Bookshelf.Admin
 
         /// <summary>
         /// Clears the flags before switching, so Save starts disabled for the newly selected
-        /// category.
+        /// category, unless it is the shelf that AddCategory just made: that one is new and modified.
         /// </summary>
         private void SetSelectedCategory(Category value)
         {
-            this.isSelectedCategoryNew = false;
-            this.isSelectedCategoryModified = false;
+            this.isSelectedCategoryNew = value != null && value == this.addedCategory;
+            this.isSelectedCategoryModified = this.isSelectedCategoryNew;
+            this.addedCategory = null;
             this.RaiseCommandCanExecuteChanged(this.SaveCommand);
 
             this.selectedCategory = value;
@@ -375,6 +386,9 @@ namespace Samples.Bookshelf.Admin
             this.selectedCategoryName = this.selectedCategory == null ?
                 string.Empty : this.selectedCategory.Name;
             this.RaisePropertyChanged(SelectedCategoryNamePropertyName);
+
+            // Save's availability checks this name, so it is recalculated once more.
+            this.RaiseCommandCanExecuteChanged(this.SaveCommand);
         }
 
         #endregion

@@ -192,12 +192,12 @@ namespace Samples.Bookshelf.Admin
                 return;
             }
 
-            // Each piece is passed on exactly as split, surrounding spaces included, so "a, b"
-            // gives the tags "a" and " b". Empty or whitespace pieces are then skipped by AddTag.
+            // Each piece is passed on without its surrounding spaces, so "a, b" gives the tags "a"
+            // and "b". Empty or whitespace pieces are then skipped by AddTag.
             string[] tags = bookTags.Split(',');
             foreach (string tag in tags)
             {
-                AddTag(tag);
+                AddTag(tag.Trim());
             }
         }
 
