@@ -247,6 +247,19 @@ namespace Bookshelf.Tests
             host.Run("click SaveBookButton");
             Assert.True(host.PumpUntil(() => !Editor.IsSaving));
             Assert.Single(Regex.Matches(Service("BooksCategories()?$filter=BookID eq 2"), "CategoryID m:type=\"Edm.Int32\">3<"));
+
+            // A new book's shelf and buy link, saved with it once, are stored under the ID the service gives it.
+            host.Run("click AddBookButton");
+            Editor.CurrentBook.CoverPath = "~/Images/cover1.png";
+            host.Run("check ShelvesList/Travel");
+            host.Run("click AddBuyLinkButton");
+            host.Run("type LinkTextBox http://shop.example/tide");
+            host.Run("type ImageAddressTextBox http://shop.example/logo.png");
+            host.Run("click SaveBookButton");
+            Assert.True(host.PumpUntil(() => !Editor.IsSaving));
+            Assert.Equal(7, Editor.CurrentBook.ID);
+            Assert.Contains("<d:CategoryID m:type=\"Edm.Int32\">3</d:CategoryID>", Service("BooksCategories()?$filter=BookID eq 7"));
+            Assert.Contains("http://shop.example/tide", Service("BuyLinks()?$filter=BookID eq 7"));
         }
 
         [Fact]

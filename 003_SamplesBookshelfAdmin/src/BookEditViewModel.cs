@@ -321,6 +321,10 @@ namespace Samples.Bookshelf.Admin
                 // Cleared now so a second save of the same object goes through UpdateBook rather
                 // than adding it again.
                 isNew = false;
+                // The new book goes to the service first; when it is back with its ID, the usual
+                // save of an existing book stores its buy links and categories under that ID.
+                dataContext.SaveToServer(SaveBook);
+                return;
             }
             else
             {
@@ -385,9 +389,7 @@ namespace Samples.Bookshelf.Admin
         private void AddBuyLink()
         {
             var buyLink = new BuyLink();
-            // The link takes the book's current ID; for a book that hasn't been saved yet this is
-            // whatever ID the unsaved entity holds.
-            buyLink.BookID = CurrentBook.ID;
+            // The link takes the book's ID when it is saved, as a new book has none before that.
             var buyLinkViewModel = new BuyLinkViewModel(buyLink);
             currentBookBuyLinks.Add(buyLinkViewModel);
             buyLink.PropertyChanged += OnBuyLinkModelPropertyChanged;
@@ -559,6 +561,7 @@ namespace Samples.Bookshelf.Admin
                 // updated only if its view model reports a change.
                 if (!currentBookOriginalBuyLinks.Contains(buyLinkViewModel.BuyLinkModel))
                 {
+                    buyLinkViewModel.BuyLinkModel.BookID = currentBook.ID;
                     dataContext.AddBuyLink(buyLinkViewModel.BuyLinkModel);
                 }
                 else if (buyLinkViewModel.IsModified)
