@@ -1081,8 +1081,8 @@ namespace EvvaTo.Windows.Controls
 
             storyboard.Completed += OnZoomStoryboardCompleted;
 
-            // Zoom storyboards are tracked so a later move can pause them and take over
-            // Canvas.Left/Top.
+            // Zoom storyboards are tracked so a later move can skip them to their end and take
+            // over Canvas.Left/Top.
             runningZoomStoryboards.Add(storyboard);
 
             storyboard.Begin();
@@ -1218,15 +1218,15 @@ namespace EvvaTo.Windows.Controls
             this.Controller.CanMoveUp = !CompareDouble(childPosition.Y, 0, 0.001);
             this.Controller.CanMoveDown = !CompareDouble(childPosition.Y - maxVerticalDeplacement, 0, 0.001);
 
-            // Despite the names, this holds the smallest fill level, so zoom-out is disabled once
-            // the level reaches the larger of this and MinZoomLevel.
-            double maxZoomLevel = Math.Max(this.ActualWidth / this.ChildPresenter.ActualWidth, this.ActualHeight / this.ChildPresenter.ActualHeight);
+            // The smallest level at which the child still fills the box, so zoom-out is disabled
+            // once the level reaches the larger of this and MinZoomLevel.
+            double fillZoomLevel = Math.Max(this.ActualWidth / this.ChildPresenter.ActualWidth, this.ActualHeight / this.ChildPresenter.ActualHeight);
             // This is derived from MaxWidth/MaxHeight, which are infinite by default, in which
             // case MaxZoomLevel alone limits zoom-in.
-            double minZoomLevel = Math.Min((this.MaxWidth - 1) / this.ChildPresenter.ActualWidth, (this.MaxHeight - 1) / this.ChildPresenter.ActualHeight);
+            double maxSizeZoomLevel = Math.Min((this.MaxWidth - 1) / this.ChildPresenter.ActualWidth, (this.MaxHeight - 1) / this.ChildPresenter.ActualHeight);
 
-            this.Controller.CanZoomIn = !CompareDouble(Math.Min(this.MaxZoomLevel, minZoomLevel) - currentZoomLevel, 0);
-            this.Controller.CanZoomOut = !CompareDouble(Math.Max(this.MinZoomLevel, maxZoomLevel) - this.currentZoomLevel, 0);
+            this.Controller.CanZoomIn = !CompareDouble(Math.Min(this.MaxZoomLevel, maxSizeZoomLevel) - currentZoomLevel, 0);
+            this.Controller.CanZoomOut = !CompareDouble(Math.Max(this.MinZoomLevel, fillZoomLevel) - this.currentZoomLevel, 0);
         }
 
         private void ChildPresenterSizeChanged(object sender, SizeChangedEventArgs e)
