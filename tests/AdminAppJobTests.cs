@@ -14,7 +14,7 @@ using AdminApp = Samples.Bookshelf.Admin.App;
 
 namespace Bookshelf.Tests
 {
-    /// <summary>Jobs J10-J14 and the rules they rest on: the admin app in the host, against fresh seed data.</summary>
+    /// <summary>The admin app's jobs and the rules they rest on: the app in the host, against fresh seed data.</summary>
     public class AdminAppJobTests
     {
         readonly string web = ServiceReplacement.Start();
@@ -71,7 +71,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J10_StartsOnTheShelvesPageAndNavigates()
+        public void StartsOnTheShelvesPageAndNavigates()
         {
             Assert.Contains("ListBoxItem (selected)\n        \"Novels\"", host.Screen().Replace("\r", ""));
 
@@ -86,7 +86,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J10_AMissingOrEmptyParameterIsReportedToTheBrowser()
+        public void AMissingOrEmptyParameterIsReportedToTheBrowser()
         {
             StartApp("BookshelfService=" + web + "BookshelfService.svc/,BookshelfWeb=");
             Assert.Contains(HtmlPage.Log, line => line.StartsWith("browser: throw new Error(\"Unhandled Error in Silverlight Application The 'BookshelfWeb' parameter is empty."));
@@ -95,7 +95,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J11_ShelvesAreRenamedDeletedAndReorderedOnTheService()
+        public void ShelvesAreRenamedDeletedAndReorderedOnTheService()
         {
             host.Run("type CategoryNameTextBox Poetry");
             host.Run("click Save");
@@ -180,7 +180,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J12_SearchesByTextShelfAndTagsClearsAndRemovesAFoundBook()
+        public void SearchesByTextShelfAndTagsClearsAndRemovesAFoundBook()
         {
             ShowBooks();
             var search = ViewModelLocator.SearchViewModelStatic;
@@ -216,7 +216,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J13_EditsABookWithItsTagsShelvesAndBuyLinksInOneBatch()
+        public void EditsABookWithItsTagsShelvesAndBuyLinksInOneBatch()
         {
             ShowBooks();
             SelectBook("Stars Over Glass");
@@ -314,7 +314,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J14_UploadsTheCoverAndABuyLinkImageAndShowsAFailure()
+        public void UploadsTheCoverAndABuyLinkImageAndShowsAFailure()
         {
             ShowBooks();
             SelectBook("Stars Over Glass");

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Bookshelf.Tests
 {
-    /// <summary>Jobs J1-J6, through the library's example as the host runs it.</summary>
+    /// <summary>The control library's jobs, through the library's example as the host runs it.</summary>
     public class ControlLibraryJobTests
     {
         readonly Host host = new Host(new App());
@@ -45,7 +45,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J1_EachCategoryIsAShelfOfItsClassifiedItems()
+        public void EachCategoryIsAShelfOfItsClassifiedItems()
         {
             Assert.Equal("Apple,Pear,Plum,Cherry,Grape,Melon", Shelf("Fruit"));
             Assert.Equal("Carrot,Leek", Shelf("Vegetables"));
@@ -66,7 +66,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J2_FilterNarrowsShelvesAndDisablesEmptiedCategories()
+        public void FilterNarrowsShelvesAndDisablesEmptiedCategories()
         {
             host.Run("type FilterTextBox PL");
 
@@ -81,7 +81,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J3_ChoosingACategoryRaisesTheEventAndBringsItsShelfIntoView()
+        public void ChoosingACategoryRaisesTheEventAndBringsItsShelfIntoView()
         {
             host.Run("click ZoomInButton");
             host.Run("click ZoomInButton");
@@ -100,7 +100,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J4_ClickingAnItemOpensItsDetailsUnlessTheOpeningIsCancelled()
+        public void ClickingAnItemOpensItsDetailsUnlessTheOpeningIsCancelled()
         {
             host.Run("click Pear");
             Assert.Equal("Details of Pear", page.Status.Text);
@@ -116,7 +116,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J5_ControllerKeysWheelAndDragMoveAndZoomTheChild()
+        public void ControllerKeysWheelAndDragMoveAndZoomTheChild()
         {
             // At the host's own plug-in area the shelves fill the view at 1, so only zooming in frees the moves.
             host.Run("click ZoomInButton");
@@ -155,7 +155,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J6_TemplatesUseTheConverters()
+        public void TemplatesUseTheConverters()
         {
             var window = (DetailsWindow)page.Cabinet.FindTemplateChild("DetailsWindow");
             var root = window.TemplateRoot;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Bookshelf.Tests
 {
-    /// <summary>Jobs J7-J9: the public app in the host, against the service replacement's seed data.</summary>
+    /// <summary>The public app's jobs: the app in the host, against the service replacement's seed data.</summary>
     public class PublicAppJobTests
     {
         readonly string web = ServiceReplacement.Start();
@@ -23,7 +23,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J7_OneBatchLoadsShelvesOfPublishedBooksWithCovers()
+        public void OneBatchLoadsShelvesOfPublishedBooksWithCovers()
         {
             viewModel.LoadData();
             Assert.Contains("\"Loading books...\"", host.Screen());
@@ -39,7 +39,7 @@ namespace Bookshelf.Tests
         }
 
         [Fact]
-        public void J9_ClickingABookOpensItsDetailsAndLoadsWhatTheShelvesLeftOut()
+        public void ClickingABookOpensItsDetailsAndLoadsWhatTheShelvesLeftOut()
         {
             var book = viewModel.Books.Single(b => b.Title == "Stars Over Glass");
             Assert.Null(book.Description);
@@ -51,7 +51,7 @@ namespace Bookshelf.Tests
         }
     
         [Fact]
-        public void J8_FilterFindsBooksByTitleOrAuthorInAnyCase()
+        public void FilterFindsBooksByTitleOrAuthorInAnyCase()
         {
             host.Run("type FilterTextBox BERG");
             var screen = host.Screen();
