@@ -15,7 +15,7 @@ namespace Samples.Bookshelf.Admin
     /// <summary>
     /// View model behind the book edit screen: holds the selected book, its tags, buy links and
     /// categories, tracks unsaved changes through canSave, and writes everything to the server in
-    /// one SaveToServer batch.
+    /// one SaveToServer batch (a new book first goes alone, to get its ID).
     /// </summary>
     public class BookEditViewModel : ViewModelBase
     {
